@@ -51,8 +51,7 @@ namespace BackgroundDelete
                 JObject sejt = JObject.Parse(jt.First.ToString());
                 // Takes the value of the entry's second property as the game name. The entry must
                 // have at least two properties, or this throws.
-                var khIII = sejt.First.Next.First.ToString();
-                string khNameN = khIII.Substring(0, (khIII.Length));
+                string khNameN = sejt.First.Next.First.ToString();
 
                 string tempEuRight = tempFolder + "\\" + khNameN + "_temp_folder\\";
                 string tempRightBaby = tempFolder + "\\" + khNameN + "_repacker_folder\\";
@@ -81,8 +80,7 @@ namespace BackgroundDelete
                 while ((jt = jt.Next) != null)
                 {
                     JObject sss = JObject.Parse(jt.First.ToString());
-                    var khss = sss.First.Next.First.ToString();
-                    khNameN = khss.Substring(0, (khss.Length));
+                    khNameN = sss.First.Next.First.ToString();
                     tempEuRight = tempFolder + "\\" + khNameN + "_temp_folder\\";
                     tempRightBaby = tempFolder + "\\" + khNameN + "_repacker_folder\\";
 
