@@ -48,19 +48,19 @@ namespace BackgroundDelete
                 // each entry's value is read as an object.
                 jt = JObject.Parse(data).First;
 
-                JObject sejt = JObject.Parse(jt.First.ToString());
+                JObject firstGame = JObject.Parse(jt.First.ToString());
                 // Takes the value of the entry's second property as the game name. The entry must
                 // have at least two properties, or this throws.
-                string khNameN = sejt.First.Next.First.ToString();
+                string gameName = firstGame.First.Next.First.ToString();
 
-                string tempEuRight = tempFolder + "\\" + khNameN + "_temp_folder\\";
-                string tempRightBaby = tempFolder + "\\" + khNameN + "_repacker_folder\\";
+                string gameTempFolder = tempFolder + "\\" + gameName + "_temp_folder\\";
+                string gameRepackerFolder = tempFolder + "\\" + gameName + "_repacker_folder\\";
 
                 // A missing or locked folder throws here. The failure is ignored so the other
                 // folder and the remaining games still get cleaned.
                 try
                 {
-                    Directory.Delete(tempEuRight, true);
+                    Directory.Delete(gameTempFolder, true);
                 }
                 catch (Exception)
                 {
@@ -68,7 +68,7 @@ namespace BackgroundDelete
                 }
                 try
                 {
-                    Directory.Delete(tempRightBaby, true);
+                    Directory.Delete(gameRepackerFolder, true);
                 }
                 catch (Exception)
                 {
@@ -79,14 +79,14 @@ namespace BackgroundDelete
                 // same way as the first.
                 while ((jt = jt.Next) != null)
                 {
-                    JObject sss = JObject.Parse(jt.First.ToString());
-                    khNameN = sss.First.Next.First.ToString();
-                    tempEuRight = tempFolder + "\\" + khNameN + "_temp_folder\\";
-                    tempRightBaby = tempFolder + "\\" + khNameN + "_repacker_folder\\";
+                    JObject game = JObject.Parse(jt.First.ToString());
+                    gameName = game.First.Next.First.ToString();
+                    gameTempFolder = tempFolder + "\\" + gameName + "_temp_folder\\";
+                    gameRepackerFolder = tempFolder + "\\" + gameName + "_repacker_folder\\";
 
                     try
                     {
-                        Directory.Delete(tempEuRight, true);
+                        Directory.Delete(gameTempFolder, true);
                     }
                     catch (Exception)
                     {
@@ -94,7 +94,7 @@ namespace BackgroundDelete
                     }
                     try
                     {
-                        Directory.Delete(tempRightBaby, true);
+                        Directory.Delete(gameRepackerFolder, true);
                     }
                     catch (Exception)
                     {
